@@ -107,7 +107,7 @@ namespace BELVIRIA
 
             if (DialogResult == WinForm.DialogResult.OK)//如果点击了打开文件按钮
             {
-                using (fileStream = File.Open(fdl.FileName, FileMode.Open))
+                using (fileStream = File.Open(fdl.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     if (fileStream.Length > 5 * 1024 * 1024)
                     {
