@@ -157,7 +157,7 @@ namespace BELVIRIA
         private byte[] AesEncryptor(byte[] bsFile)
         {
             Byte[] key = System.Text.Encoding.Default.GetBytes("PLACEHOLDER_KEY_0123456789ABCDEF");
-            byte[] k2 = new RijndaelManaged
+            byte[] cipherData = new RijndaelManaged
             {
                 KeySize = 256,
                 Key = key,
@@ -183,7 +183,7 @@ namespace BELVIRIA
             head[34] = (byte)(Bytes >> 8);
             head[35] = (byte)(Bytes >> 0);
 
-            return head.Concat(k2).ToArray(); 
+            return head.Concat(cipherData).ToArray(); 
         }
     }
 }
